@@ -62,4 +62,17 @@ public class EventMonitorTests
         Assert.Equal(1, monitor.MissedEvents);
         Assert.False(told);
     }
+
+    [Fact]
+    public void AThrowingHandlerEndsMonitoring()
+    {
+        var monitor = new EventMonitor(null, "EvnebexTestThrowing", 0);
+        monitor.NetworkEvent += (sender, e) => { throw new InvalidOperationException(); };
+        monitor.StartMonitor();
+        Signal("EvnebexTestThrowing");
+        for (int i = 0; i < 50 && monitor.InUse; i++)
+            Thread.Sleep(100);
+
+        Assert.False(monitor.InUse);
+    }
 }
