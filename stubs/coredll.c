@@ -141,7 +141,7 @@ int RegCloseKey(uint32_t hKey)
         free(keys[hKey - 1]);
         keys[hKey - 1] = NULL;
         result = ERROR_SUCCESS;
-    } else if (hKey >= 0x80000000u && hKey <= 0x80000003u)
+    } else if (is_root(hKey))
         result = ERROR_SUCCESS;
     pthread_mutex_unlock(&keys_lock);
     return result;

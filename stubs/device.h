@@ -1,6 +1,7 @@
 /* Stand-in device for the coredll and ossvcs stand-ins: its storage is one folder, DEVICE_ROOT
    or "device" in the current directory, and its registry lives under DEVICE_ROOT/Registry, a
    folder for each root key, a folder for each key and a file for each value. */
+#include <ctype.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -12,11 +13,17 @@ static const char *device_root(void)
     return root && *root ? root : "device";
 }
 
-/* Folder of the root key hKey (0x80000000 to 0x80000003), or NULL for any other handle. */
+/* Whether hKey is one of the root keys, 0x80000000 to 0x80000003. */
+static int is_root(uint32_t hKey)
+{
+    return hKey >= 0x80000000u && hKey <= 0x80000003u;
+}
+
+/* Writes the folder of the root key hKey to path; 0 for any other handle. */
 static int root_path(uint32_t hKey, char *path, size_t size)
 {
     static const char *names[] = { "HKEY_CLASSES_ROOT", "HKEY_CURRENT_USER", "HKEY_LOCAL_MACHINE", "HKEY_USERS" };
-    if (hKey < 0x80000000u || hKey > 0x80000003u)
+    if (!is_root(hKey))
         return 0;
     snprintf(path, size, "%s/Registry/%s", device_root(), names[hKey - 0x80000000u]);
     return 1;
@@ -61,7 +68,7 @@ static char *read_file(const char *path, size_t *length)
 static int parse_dword(const char *data, uint32_t *value)
 {
     char *end;
-    if (strncmp(data, "dword:", 6) != 0 || !strchr("0123456789abcdefABCDEF", data[6]) || !data[6])
+    if (strncmp(data, "dword:", 6) != 0 || !isxdigit((unsigned char)data[6]))
         return 0;
     *value = (uint32_t)strtoul(data + 6, &end, 16);
     return *end == 0 || strcmp(end, "\n") == 0 || strcmp(end, "\r\n") == 0;

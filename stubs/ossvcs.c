@@ -59,10 +59,8 @@ static void *watch_value(void *arg)
 int32_t RegistryNotifyWindow(uint32_t hKey, const char *pszSubKey, const char *pszValueName, void *hWnd,
                              uint32_t msg, int32_t dwUserData, void *pCondition, void **phNotify)
 {
-    Watch *watch;
-    if (!hWnd || !(watch = calloc(1, sizeof *watch)))
-        return E_INVALIDARG;
-    if (!root_path(hKey, watch->path, sizeof watch->path)) {
+    Watch *watch = calloc(1, sizeof *watch);
+    if (!hWnd || !root_path(hKey, watch->path, sizeof watch->path)) {
         free(watch);
         return E_INVALIDARG;
     }
