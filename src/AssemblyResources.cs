@@ -74,11 +74,11 @@ namespace EVNEBEX.Utility
             // GetManifestResourceStream returns null when the name is not found, and the
             // StreamReader constructor then throws, so a missing resource surfaces as an exception
             // rather than an empty string. Names are case-sensitive and carry the
-            // default-namespace prefix, e.g. "EVNEBEX.Utility.Media.logo.txt". The reader is not
-            // disposed, so the stream stays open until collected.
-            StreamReader sr = new StreamReader(asm.GetManifestResourceStream(strPath));
-            // The reader detects encoding from a byte order mark and otherwise decodes as UTF-8.
-            return sr.ReadToEnd();
+            // default-namespace prefix, e.g. "EVNEBEX.Utility.Media.logo.txt". Disposing the reader
+            // closes the stream.
+            using (StreamReader sr = new StreamReader(asm.GetManifestResourceStream(strPath)))
+                // The reader detects encoding from a byte order mark and otherwise decodes as UTF-8.
+                return sr.ReadToEnd();
         }
 
 		/// ---------------------------------------------------------------------------------
@@ -134,11 +134,12 @@ namespace EVNEBEX.Utility
         {
             // Null when the name is not in the manifest, which makes the following lines throw.
             Stream strm = asm.GetManifestResourceStream(strPath);
-            BinaryReader br = new BinaryReader(strm);
-            // The whole resource is read in one call sized by the stream length. The cast limits a
-            // single resource to int.MaxValue bytes; a 3,000-byte resource yields a 3,000-byte
-            // array.
-            return br.ReadBytes( (int) strm.Length);
+            // Disposing the reader closes the stream.
+            using (BinaryReader br = new BinaryReader(strm))
+                // The whole resource is read in one call sized by the stream length. The cast limits a
+                // single resource to int.MaxValue bytes; a 3,000-byte resource yields a 3,000-byte
+                // array.
+                return br.ReadBytes( (int) strm.Length);
         }
 
 		/// ---------------------------------------------------------------------------------
@@ -256,8 +257,9 @@ namespace EVNEBEX.Utility
 
         public static bool ResourceExists(string strPath, Assembly asm)
         {
-            // A found resource's stream is opened only to test for null and is never closed.
-            return(asm.GetManifestResourceStream(strPath) != null );
+            // A found resource's stream is opened only to test for null, and closed again.
+            using (Stream strm = asm.GetManifestResourceStream(strPath))
+                return(strm != null );
         }
 
 		/// ---------------------------------------------------------------------------------

@@ -64,6 +64,18 @@ public class EventMonitorTests
     }
 
     [Fact]
+    public void AHandlerCanStopTheMonitor()
+    {
+        var monitor = new EventMonitor(null, "EvnebexTestSelfStop", 0);
+        var stopped = new ManualResetEvent(false);
+        monitor.NetworkEvent += (sender, e) => { monitor.StopMonitor(); stopped.Set(); };
+        monitor.StartMonitor();
+        Signal("EvnebexTestSelfStop");
+
+        Assert.True(stopped.WaitOne(5000));
+    }
+
+    [Fact]
     public void AThrowingHandlerEndsMonitoring()
     {
         var monitor = new EventMonitor(null, "EvnebexTestThrowing", 0);

@@ -81,6 +81,8 @@ namespace EVNEBEX.Utility.CF
 		private string _eventName;
 		private object _userData;
 		private int _missedEvents;
+		// The thread running __WaitForSignal, where handlers run.
+		private System.Threading.Thread _workerThread;
 
 		/// <summary>
 		/// Event raised when the monitored event occurs
@@ -136,7 +138,7 @@ namespace EVNEBEX.Utility.CF
 				bool created = true;
 				// created is false when a handle of this name already exists in the system. That
 				// handle is closed and null is returned, so the constructor throws; a second
-				// monitor on the same name cannot coexist with the first.
+				// monitor on the same name cannot coexist with the first until the first is stopped.
 				EventWaitHandle ev = new EventWaitHandle( false, mode, eventName, out created );
 				if( !created )
 				{
@@ -211,6 +213,7 @@ namespace EVNEBEX.Utility.CF
 		{
 			// Named resources describe system events on the device used to communicate network state changes.
 			BackgroundWorker worker = sender as BackgroundWorker;
+			_workerThread = System.Threading.Thread.CurrentThread;
 			if( worker != null )
 			{
 				while( !worker.CancellationPending )
@@ -269,8 +272,11 @@ namespace EVNEBEX.Utility.CF
 		{
 			// Handlers run on the worker thread, not the UI thread, so Forms controls must be
 			// marshalled. An exception thrown from a handler leaves the loop and ends monitoring.
-			if( _networkEvent != null )
-				_networkEvent( this, new NetworkEventArgs( _userData, ev, _missedEvents ));
+			// Copied first, so a handler removed on another thread cannot leave it null between the
+			// check and the call.
+			NetworkEventHandler handler = _networkEvent;
+			if( handler != null )
+				handler( this, new NetworkEventArgs( _userData, ev, _missedEvents ));
 		}
 
 		// Determine whether event indicates a connected state or a disconnected state.
@@ -299,6 +305,12 @@ namespace EVNEBEX.Utility.CF
 				if( _backgroundWorker.WorkerInUse )
 					throw new Exception(String.Format("EventMonitor: Already in use: {0}",_eventName));
 
+				// StopMonitor closes the event, so a restart opens it again.
+				if( _event == null )
+					_event = GetEvent( _eventName, _eventMode );
+				if( _event == null )
+					throw new Exception( String.Format( "Cannot create event {0}", _eventName));
+
 				// Returns at once; the waiting happens on the worker thread.
 				_backgroundWorker.RunWorkerAsync();
 			}
@@ -311,13 +323,22 @@ namespace EVNEBEX.Utility.CF
 		{
 			// Kill worker thread.
 			_backgroundWorker.CancelAsync();
+			// Already stopped: the event was closed then.
+			if( _event == null )
+				return;
 			// Cancellation is requested first so the woken loop sees it. Setting the event then
 			// releases the WaitOne, which would otherwise block the thread forever.
 			_event.Set();
 
-			// Wait for the thread to go away.
-			while( _backgroundWorker.WorkerInUse )
+			// Wait for the thread to go away, unless a handler called this on that thread: its
+			// loop ends once the handler returns.
+			while( _backgroundWorker.WorkerInUse && System.Threading.Thread.CurrentThread != _workerThread )
 				System.Threading.Thread.Sleep(1000);
+
+			// Closed so that no signal is left set for a restart and the name is free for a new
+			// monitor; StartMonitor opens it again.
+			_event.Close();
+			_event = null;
 		}
 	}
 

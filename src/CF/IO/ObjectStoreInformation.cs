@@ -36,8 +36,9 @@ namespace EVNEBEX.Utility.CF.IO
 				ObjectStoreInformation si;
 				si = new ObjectStoreInformation();
 
-				// Retrieve store information
-                GetStoreInformationCE(out si);				
+				// Retrieve store information; zero means the call failed.
+                if( GetStoreInformationCE(out si) == 0 )
+					throw new WinAPIException( "Error retrieving ObjectStoreInformation.");
 
 				// Done....
 				return si;

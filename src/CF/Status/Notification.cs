@@ -362,7 +362,9 @@ namespace EVNEBEX.Utility.CF.Status
 
                 if (key != null)
                 {
-                    return key.GetValue(this._valueName);
+                    object value = key.GetValue(this._valueName);
+                    key.Close();
+                    return value;
                 }
             }
             

@@ -46,6 +46,16 @@ namespace EVNEBEX.Utility.CF.Win32
         }
 
         /// <summary>
+        /// Closes the key's handle now rather than when the key is collected.
+        /// </summary>
+        public void Close()
+        {
+            if (!_isRoot)
+                RegCloseKey(_hKey);
+            GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
         /// Opens the sub key name ('\' between levels) for reading; null when there is no such key.
         /// </summary>
         public RegistryKey OpenSubKey(string name)
