@@ -41,8 +41,7 @@ namespace EVNEBEX.Utility.CF.Win32
 
         ~RegistryKey()
         {
-            if (!_isRoot)
-                RegCloseKey(_hKey);
+            Close();
         }
 
         /// <summary>
