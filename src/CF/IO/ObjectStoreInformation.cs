@@ -34,7 +34,6 @@ namespace EVNEBEX.Utility.CF.IO
 			try
 			{
 				ObjectStoreInformation si;
-				si = new ObjectStoreInformation();
 
 				// Retrieve store information; zero means the call failed.
                 if( GetStoreInformationCE(out si) == 0 )
