@@ -400,7 +400,7 @@ namespace EVNEBEX.Utility.CF.Status
                 this._subKey,
                 this._valueName,
                 this._notificationWindow.Hwnd,
-                0x8001u,
+                NotificationWindow.WM_CHANGED,
                 0,
                 IntPtr.Zero,
                 ref this._notifyHandle);

@@ -53,7 +53,7 @@ namespace EVNEBEX.Utility.CF.Status
         /// <summary>
         /// The message Notification registers.
         /// </summary>
-        private const int WM_CHANGED = 0x8001;
+        internal const int WM_CHANGED = 0x8001;
 
         /// <summary>
         /// Registry change event handler.
