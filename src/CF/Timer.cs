@@ -24,10 +24,10 @@ namespace EVNEBEX.Utility.CF
         {
             get
             {
-                return "DataLoad: " + _timers[0] +
-                       "\r\nAppReady " + _timers[1] +
-                       "\r\npickDialogLoad " + _timers[2] +
-                       "\r\nnearbyDialogLoad " + _timers[3] + "\r\n";
+                return "DataLoad: " + _timers[(int) WellKnownTimer.dataLoad] +
+                       "\r\nAppReady " + _timers[(int) WellKnownTimer.appReady] +
+                       "\r\npickDialogLoad " + _timers[(int) WellKnownTimer.pickDlgLoad] +
+                       "\r\nnearbyDialogLoad " + _timers[(int) WellKnownTimer.nearbyDlgLoad] + "\r\n";
             }
         }
 
