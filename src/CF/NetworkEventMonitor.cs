@@ -150,6 +150,15 @@ namespace EVNEBEX.Utility.CF
 			}
 		}
 
+		// Opens the monitored event, as the constructor and a restart need it; throws if it cannot.
+		private void OpenEvent()
+		{
+			_event = GetEvent( _eventName, _eventMode );
+			
+			if( _event == null )
+				throw new Exception( String.Format( "Cannot create event {0}", _eventName));
+		}
+
 		/// <summary>
 		/// Creates a thread to monitor the event for the transition from not active to active or active to not active.
 		/// Events are reported after a delay of aDelay seconds after the occurrence of the monitored event. There is one and 
@@ -196,10 +205,7 @@ namespace EVNEBEX.Utility.CF
 			_backgroundWorker.RunWorkerCompleted += __RunWorkerCompleted;
 
 			// Open network event.
-			_event = GetEvent( _eventName, _eventMode );
-			
-			if( _event == null )
-				throw new Exception( String.Format( "Cannot create event {0}", _eventName));
+			OpenEvent();
 		}
 
 		// Worker has stopped monitoring.
@@ -307,9 +313,7 @@ namespace EVNEBEX.Utility.CF
 
 				// StopMonitor closes the event, so a restart opens it again.
 				if( _event == null )
-					_event = GetEvent( _eventName, _eventMode );
-				if( _event == null )
-					throw new Exception( String.Format( "Cannot create event {0}", _eventName));
+					OpenEvent();
 
 				// Returns at once; the waiting happens on the worker thread.
 				_backgroundWorker.RunWorkerAsync();
